@@ -304,7 +304,7 @@ namespace WPFExcelReport
 
                         String comStr = dr["ABPAUFKRS"].ToString().Trim()
                                             + dr["ABPAUFLFD"].ToString().Trim()
-                                            + dr["ABPAUFLFD"].ToString().Trim();
+                                            + dr["ABPAUFPOS"].ToString().Trim();
 
                         // Comments for a position are read from TXTIND under the key "ABP".
                         dr["COMMENTS"] = GetCommentsFromTXTIND("ABP", comStr);
