@@ -31,9 +31,7 @@ namespace ReflectionStudio.Core.Utility
         {
             saveAsFile = saveAs;
             newSheet = workbook.CloneSheet(workbook.GetSheetIndex(templateSheet));
-            int index = workbook.GetSheetIndex(newSheet);
-            workbook.SetSheetName(index, newSheetName);
-            workbook.SetActiveSheet(index);
+            workbook.SetSheetName(workbook.GetSheetIndex(newSheet), newSheetName);
         }
 
         /// <summary>

@@ -50,10 +50,7 @@ namespace WPFExcelReport
             {
                 foreach (string column in columns)
                 {
-                    if (dr[column] != DBNull.Value)
-                    {
-                        dr[column] = Convert.ToDecimal(dr[column]) / 100;
-                    }
+                    dr[column] = Convert.ToDecimal(dr[column]) / 100;
                 }
             }
         }
