@@ -533,8 +533,6 @@ namespace WPFExcelReport
 
                                 dsResult = Connect2Proxy(orlReadCommand);
 
-                                dsResult = new DataSet();
-
                                 if (dsResult.Tables.Count > 0)
                                 {
                                     foreach (DataRow tempdr in dsResult.Tables[0].Rows)
@@ -609,8 +607,6 @@ namespace WPFExcelReport
                                             orlReadCommand.Parameters.Add("ABAAUFPOS", OracleType.NVarChar).Value = tempdr["ABPAUFPOS"].ToString();
 
                                             dsResult = Connect2Proxy(orlReadCommand);
-
-                                            dsResult = new DataSet();
 
                                             if (dsResult.Tables.Count > 0)
                                             {

@@ -91,5 +91,39 @@ namespace WPFExcelReport.Tests
             Assert.Equal("", row["COMMENTS"]);
             Assert.Equal("", row["FACTORY"]);
         }
+
+        [Fact]
+        public void GLinkAddsItsRawMaterialAndTheOrdersLinkedToItsKOrders()
+        {
+            Db.Clear();
+            // C3 draws from G3 (G), made from the raw material R3 (R, delivered by L3) that S3 (K)
+            // is allocated against.
+            Db.Insert(Abpos, "00", "C3", "0001", "001", "GP", "N", "G", "Y1", "001", "RED", "");
+            Db.Insert(Abaufm, "00", "C3", "0001", "001", "0002", "G3", "0001", "001");
+            Db.Insert(Abpos, "00", "G3", "0001", "001", "VK", "N", "G", "F3", "003", "GRN", "");
+            Db.Insert(Abaufm, "00", "G3", "0001", "001", "0002", "R3", "0001", "002");
+            Db.Insert(Abpos, "00", "R3", "0001", "002", "VK", "N", "R", "F4", "002", "BLU", "L3");
+            Db.Insert("liefdat(lsmandant, lsliefnr, lsname1)", "00", "L3", "WH3");
+            Db.Insert(Abaufm, "00", "S3", "0001", "004", "0001", "R3", "0001", "002");
+            Db.Insert(Abpos, "00", "S3", "0001", "004", "VK", "N", "K", "F6", "006", "RED", "");
+            // C4 draws from G4 (G), which holds the K order K4, linked in turn to M4.
+            Db.Insert(Abpos, "00", "C4", "0001", "001", "GP", "N", "G", "Y1", "001", "RED", "");
+            Db.Insert(Abaufm, "00", "C4", "0001", "001", "0002", "G4", "0001", "001");
+            Db.Insert(Abpos, "00", "G4", "0001", "001", "VK", "N", "G", "F3", "003", "GRN", "");
+            Db.Insert(Abaufm, "00", "G4", "0001", "001", "0002", "K4", "0001", "002");
+            Db.Insert(Abpos, "00", "K4", "0001", "002", "VK", "N", "K", "F2", "003", "GRN", "");
+            Db.Insert(Abaufm, "00", "K4", "0001", "002", "0002", "M4", "0001", "003");
+            Db.Insert(Abpos, "00", "M4", "0001", "003", "VK", "N", "G", "F5", "004", "BLK", "");
+            CAB50Data data = Db.Data(Db.Parameters());
+
+            DataSet setUI;
+            DataRow row = Select(data, "C3", out setUI);
+            Assert.Equal(new object[] { "R3-1-2", "F4-BLU-002", "WH3", "S3-1-4" },
+                new[] { "DIORDER", "FABRIC", "ADDR", "SBORDER" }.Select(column => row[column]));
+
+            row = Select(data, "C4", out setUI);
+            Assert.Equal(new object[] { "", "F5-BLK-004", "", "M4-1-3" },
+                new[] { "DIORDER", "FABRIC", "ADDR", "SBORDER" }.Select(column => row[column]));
+        }
     }
 }
