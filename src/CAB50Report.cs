@@ -18,8 +18,8 @@ namespace WPFExcelReport
         private Dictionary<string , Object> dicParamater;
         public DataSet setUI = new DataSet();
         public DataSet dsResult;
-        private string ABPAUFFKRS;
-        private string ABPAUFFLFD;
+        private string ABPAUFKRS;
+        private string ABPAUFLFD;
         private string DocType;
         private string strCompany;
         private string strExcelFile;
@@ -34,10 +34,9 @@ namespace WPFExcelReport
 
         public CAB50Report(Dictionary < string , Object> dicParamater) : base(dicParamater)
         {
-            // The parameter keys are ABPAUFKRS and ABPAUFLFD while the fields carry an extra F.
             // All five keys must be present, or the indexer throws.
-            ABPAUFFKRS = dicParamater["ABPAUFKRS"].ToString().Trim();
-            ABPAUFFLFD = dicParamater["ABPAUFLFD"].ToString().Trim();
+            ABPAUFKRS = dicParamater["ABPAUFKRS"].ToString().Trim();
+            ABPAUFLFD = dicParamater["ABPAUFLFD"].ToString().Trim();
             DocType = dicParamater["DocType"].ToString().Trim();
             strCompany = dicParamater["Company"].ToString().Trim();
             strExcelFile = dicParamater["ExcelFile"].ToString().Trim();
@@ -88,7 +87,7 @@ namespace WPFExcelReport
         {
             try
             {
-                string SHEETNAME = "ORDER";
+                string ORDER = "ORDER";
                 string CYARN = "CYARN";
                 string QTYKG = "QTYKG";
                 string CYARNDES = "CYARNDES";
@@ -103,7 +102,7 @@ namespace WPFExcelReport
                 string YSP = "YSP";
 
                 int i = 0;
-                string Right10 = "00";
+                string LineSuffix = "00";
 
                 foreach (DataRow dwSource in dtSource.Rows)
                 {
@@ -111,69 +110,69 @@ namespace WPFExcelReport
                     // The line number is cut to its last two digits to build cell names like
                     // ORDER01 or CYARN12. From the 100th line on the suffix repeats ("100" gives
                     // "00"), so later lines write over the cells of earlier ones.
-                    Right10 = Right( "00" + i.ToString() , 2);
-                    CellName = SHEETNAME + Right10;
+                    LineSuffix = Right( "00" + i.ToString() , 2);
+                    CellName = ORDER + LineSuffix;
                     // The first cell shows the order as KRS-LFD-POS, read from columns ABPAUFKRS,
                     // FLFD and FPOS.
                     CellValue = dwSource["ABPAUFKRS"].ToString() + "-" + dwSource["FLFD"].ToString() + "-" + dwSource["FPOS"].ToString();
                     exAgent.SetCellValue(CellName, CellValue, true); 
 
                     //纱支
-                    CellName = CYARN + Right10;
+                    CellName = CYARN + LineSuffix;
                     CellValue = dwSource["ABPART"].ToString().Trim() + "/" + dwSource["ABPVAR"].ToString().Trim() + "/" + dwSource["ABPFARBE"].ToString().Trim();
                     exAgent.SetCellValue(CellName, CellValue, true); 
 
                     //重量
-                    CellName = QTYKG + Right10;
+                    CellName = QTYKG + LineSuffix;
                     CellValue = dwSource["WEI"].ToString();
                     exAgent.SetCellValue(CellName, CellValue, true); 
 
                     //品名
-                    CellName = CYARNDES + Right10;
+                    CellName = CYARNDES + LineSuffix;
                     CellValue = dwSource["GSGARNBEZ"].ToString().Trim();
                     exAgent.SetCellValue(CellName, CellValue, true); 
 
                     //工厂
-                    CellName = FACTORY + Right10;
+                    CellName = FACTORY + LineSuffix;
                     CellValue = dwSource["FACTORY"].ToString();
                     exAgent.SetCellValue(CellName, CellValue, true);
 
                     //面料
-                    CellName = FARBIC + Right10;
+                    CellName = FARBIC + LineSuffix;
                     CellValue = dwSource["FABRIC"].ToString().Trim();
                     exAgent.SetCellValue(CellName, CellValue, true);
 
                     //单价
-                    CellName = PRICE + Right10;
+                    CellName = PRICE + LineSuffix;
                     CellValue = dwSource["PRICE"].ToString().Trim();
                     exAgent.SetCellValue(CellName, CellValue, true);
 
                     //地址
                     if (dwSource["ADDR"].ToString().Trim() == "")
                     {
-                        CellName = ADDR + Right10;
+                        CellName = ADDR + LineSuffix;
                         CellValue = "明川仓库";
                         exAgent.SetCellValue(CellName, CellValue, true);
                     }
                     else
                     {
-                        CellName = ADDR + Right10;
+                        CellName = ADDR + LineSuffix;
                         CellValue = dwSource["ADDR"].ToString().Trim();
                         exAgent.SetCellValue(CellName, CellValue, true);
                     }
 
                     //SB订单号
-                    CellName = SBORDER + Right10;
+                    CellName = SBORDER + LineSuffix;
                     CellValue = dwSource["SBORDER"].ToString().Trim();
                     exAgent.SetCellValue(CellName, CellValue, true);
 
                     //DI号
-                    CellName = DIORDER + Right10;
+                    CellName = DIORDER + LineSuffix;
                     CellValue = dwSource["DIORDER"].ToString().Trim();
                     exAgent.SetCellValue(CellName, CellValue, true);
 
                     int j = 0;
-                    string Right20 = "00";
+                    string AllocationSuffix = "00";
                     
                     // Allocations are matched to the current order line by GAAUFKRS/LFD/POS
                     // against ABPAUFKRS/ABPAUFLFD/ABPAUFPOS as strings, so padding or trimming
@@ -185,20 +184,20 @@ namespace WPFExcelReport
                         // The allocation suffix is appended after the line suffix, so line 3,
                         // allocation 2 fills YARN0302. The same two-digit wrap applies past 99
                         // allocations.
-                        Right20 = Right( "00" + j.ToString() , 2);
+                        AllocationSuffix = Right( "00" + j.ToString() , 2);
 
                         //纱支
-                        CellName = YARN + Right10 + Right20;
+                        CellName = YARN + LineSuffix + AllocationSuffix;
                         CellValue = dwGAAUF["GAART"].ToString().Trim() + "/" + dwGAAUF["GAVAR"].ToString().Trim() + "/" + dwGAAUF["GAFARBE"].ToString().Trim() ;
                         exAgent.SetCellValue(CellName, CellValue, true); 
 
                         //数量
-                        CellName = REQQTY + Right10 + Right20;
+                        CellName = REQQTY + LineSuffix + AllocationSuffix;
                         CellValue = dwGAAUF["GAKG1"].ToString();
                         exAgent.SetCellValue(CellName, CellValue, true); 
    
                         //预定赛皇号
-                        CellName = YSP + Right10 + Right20;
+                        CellName = YSP + LineSuffix + AllocationSuffix;
                         CellValue = dwGAAUF["SPPART"].ToString();
                         exAgent.SetCellValue(CellName, CellValue, true); 
                     }
@@ -224,20 +223,16 @@ namespace WPFExcelReport
             {
                 case "EXCEL":
 
-                    string OpenExcelFile = "" ;
-                    OpenExcelFile = strExcelFile;
-
-
-                    exAgent.Open(OpenExcelFile);
+                    exAgent.Open(strExcelFile);
                     exAgent.Company = strCompany;
                     exAgent.strExcelFile = strExcelFile;
 
                     // The output name is the order prefix and number run together with no
                     // separator, so an existing report for the same order is written over.
-                    SaveAsXLSFile = "C:\\intex.w\\Report\\" + ABPAUFFKRS + ABPAUFFLFD + ".xls";
+                    SaveAsXLSFile = "C:\\intex.w\\Report\\" + ABPAUFKRS + ABPAUFLFD + ".xls";
                     // The new sheet is named from the order prefix and number and copied from the
                     // CYarn template sheet.
-                    InsSheetName = ABPAUFFKRS + "_" + ABPAUFFLFD;
+                    InsSheetName = ABPAUFKRS + "_" + ABPAUFLFD;
 
                     // The sheet must exist before any SetCellValue call, since every later call
                     // writes into it.
