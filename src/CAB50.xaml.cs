@@ -23,7 +23,7 @@ namespace WPFExcelReport
         public DataSet dsResult;
         public DataSet setUI = new DataSet();
         CAB50Data m_Data;
-        CAB50Data m_DataX;
+        CAB50Data m_ReportData;
         public DataRow dwABPOS;
         public DataRow dwABKOPF;
         public DataSet dsParamaters;
@@ -87,23 +87,16 @@ namespace WPFExcelReport
                     dsResult.Tables[0].TableName = "ABPOS";
                     Byte[] buff;
                     string strTemp;
-                    // This standalone column is only used to carry the column name. It is not
-                    // added to any table, so only ABPLTVORL is re-decoded.
-                    DataColumn dc = new DataColumn();
-                    dc.ColumnName = "ABPLTVORL";
                     foreach (DataRow dr in dsResult.Tables["ABPOS"].Rows)
                     {
-                        if (dc.ColumnName == "ABPLTVORL")
-                        {
-                            // Oracle returns this column as Chinese GB2312 bytes read as
-                            // ISO-8859-1 text. Encoding the string back as Latin-1 recovers the
-                            // raw bytes, and decoding them as GB2312 gives readable text. Running
-                            // it twice would garble the value, so it must run exactly once per
-                            // row.
-                            buff = Encoding.GetEncoding("ISO-8859-1").GetBytes(dr[dc.ColumnName].ToString().Trim());
-                            strTemp = Encoding.GetEncoding("gb2312").GetString(buff);
-                            dr[dc.ColumnName] = strTemp;
-                        }
+                        // Oracle returns this column as Chinese GB2312 bytes read as
+                        // ISO-8859-1 text. Encoding the string back as Latin-1 recovers the
+                        // raw bytes, and decoding them as GB2312 gives readable text. Running
+                        // it twice would garble the value, so it must run exactly once per
+                        // row.
+                        buff = Encoding.GetEncoding("ISO-8859-1").GetBytes(dr["ABPLTVORL"].ToString().Trim());
+                        strTemp = Encoding.GetEncoding("gb2312").GetString(buff);
+                        dr["ABPLTVORL"] = strTemp;
                     }
                 }
                 // The merge matches on the table name "ABPOS", so renaming the result table above
@@ -185,12 +178,10 @@ namespace WPFExcelReport
                 OrderNumber = dwABPOS["ABPAUFKRS"].ToString() + dwABPOS["ABPAUFLFD"].ToString();
 
 
-                string sa = dwABPOS["ABPAUFKRS"].ToString() + dwABPOS["ABPAUFLFD"].ToString();
                 // Writing into the selected row also updates the COMMENTS cell shown in the grid.
-                dwABPOS["COMMENTS"] = m_Data.GetCommentsFromTXTIND("AB3", sa);
+                dwABPOS["COMMENTS"] = m_Data.GetCommentsFromTXTIND("AB3", OrderNumber);
 
-                string sb = dwABPOS["ABPAUFKRS"].ToString() + dwABPOS["ABPAUFLFD"].ToString() + dwABPOS["ABPAUFPOS"].ToString();
-                dwABPOS["REMARK"] = m_Data.GetCommentsFromTXTIND("ABP", sb);
+                dwABPOS["REMARK"] = m_Data.GetCommentsFromTXTIND("ABP", OrderNumber + dwABPOS["ABPAUFPOS"].ToString());
                 Tracer.Speak("注意：" + dwABPOS["REMARK"].ToString());
 
 
@@ -225,8 +216,6 @@ namespace WPFExcelReport
             // There is nothing to report until an order row has been selected.
             if (dwABPOS == null) return;
             //FromData Data Set
-            DataRow drABPOS = dwABPOS.Table.Clone().Rows.Add();
-            drABPOS.ItemArray = dwABPOS.ItemArray;
             DataSet dsXL = new DataSet();
             dsXL = m_Data.BuildAB50Data(dsXL, dwABPOS);
 
@@ -234,14 +223,14 @@ namespace WPFExcelReport
             // dictionary entries, so they must be set before either is created.
             dicParamater["ABPAUFKRS"] = dwABPOS["ABPAUFKRS"].ToString();
             dicParamater["ABPAUFLFD"] = dwABPOS["ABPAUFLFD"].ToString();
-            m_DataX = new CAB50Data(dicParamater);
-            m_DataX.OracleDB = OracleDB;
-            m_DataX.proxy = proxy;
+            m_ReportData = new CAB50Data(dicParamater);
+            m_ReportData.OracleDB = OracleDB;
+            m_ReportData.proxy = proxy;
 
-            CAB50Report myWordReport = new CAB50Report(dicParamater);
-            myWordReport.dsSource = dsXL;
-            myWordReport.exAgent = m_DataX.exAgent;
-            myWordReport.GetAB50Report("EXCEL");
+            CAB50Report myExcelReport = new CAB50Report(dicParamater);
+            myExcelReport.dsSource = dsXL;
+            myExcelReport.exAgent = m_ReportData.exAgent;
+            myExcelReport.GetAB50Report("EXCEL");
         }
         #endregion
 
