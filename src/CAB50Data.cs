@@ -311,24 +311,19 @@ namespace WPFExcelReport
                     }
 
 
-                    string temp = "";
-
                     // Only ADDR and GSGARNBEZ get the gb2312 decoding here. FACTORY is already
                     // decoded inside GetABFOLGE.
                     foreach (DataRow dr in dsT.Tables[ListName].Rows)
                     {
-                        temp = "ADDR";
-
-                        Byte[] bytes = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(dr[temp].ToString().Trim());
+                        Byte[] bytes = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(dr["ADDR"].ToString().Trim());
                         String aStr = System.Text.Encoding.GetEncoding("gb2312").GetString(bytes);
 
-                        dr[temp] = aStr;
+                        dr["ADDR"] = aStr;
 
-                        temp = "GSGARNBEZ";
-                        bytes = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(dr[temp].ToString().Trim());
+                        bytes = System.Text.Encoding.GetEncoding("ISO-8859-1").GetBytes(dr["GSGARNBEZ"].ToString().Trim());
                         aStr = System.Text.Encoding.GetEncoding("gb2312").GetString(bytes);
 
-                        dr[temp] = aStr;
+                        dr["GSGARNBEZ"] = aStr;
                     }
 
 
@@ -405,7 +400,7 @@ namespace WPFExcelReport
 
                     // Entries are appended with no separator between them. For example, two R rows
                     // C100, 1, 2 and C100, 1, 3 give DIORDER "C100-1-2C100-1-3".
-                    foreach (DataRow dr in dsResult.Tables["ABAUFM"].Rows)
+                    foreach (DataRow dr in dsResult.Tables[ListName].Rows)
                     {
                         if (dr["ABPWAKZ"].ToString() == "R")
                         {
