@@ -13,7 +13,14 @@ if [ ${#missing[@]} -gt 0 ]; then
 fi
 
 read -r version cluster port _ < <(pg_lsclusters -h | head -n 1)
-pg_ctlcluster "$version" "$cluster" status >/dev/null || pg_ctlcluster "$version" "$cluster" start
+# A server killed along with an earlier session leaves postmaster.pid and the socket's lock file naming a
+# process that is gone or a zombie: status then says "running" while connections are refused, and
+# start refuses the socket. Stop it then (which drops a stale postmaster.pid) and drop the lock.
+if ! pg_isready -q -p "$port"; then
+    pg_ctlcluster "$version" "$cluster" stop -m fast || true
+    rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
+    pg_ctlcluster "$version" "$cluster" start
+fi
 runuser -u postgres -- psql -q -p "$port" -v ON_ERROR_STOP=1 <<'SQL'
 SELECT 'CREATE ROLE intex LOGIN PASSWORD ''intex''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'intex')\gexec
 SELECT 'CREATE DATABASE intex OWNER intex ENCODING ''UTF8'' TEMPLATE template0' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = 'intex')\gexec
